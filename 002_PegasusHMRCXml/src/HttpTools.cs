@@ -37,7 +37,9 @@ namespace Pegasus.HMRCXml
         {
             // Live endpoints end in "/service"; otherwise the test form ".../dps/dps.jws" is used.
             // Any "Live" value that IsTrue accepts selects live.
-            return IsLive() ? DpsEndpointLive + service + "/service" : DpsEndpointTpvs + service + "/" + service + ".jws";
+            // An "EndpointRoot" override replaces the host part, e.g. "http://127.0.0.1:8089/".
+            var root = _apiControl.GetOverride("EndpointRoot");
+            return IsLive() ? (root ?? DpsEndpointLive) + service + "/service" : (root ?? DpsEndpointTpvs) + service + "/" + service + ".jws";
         }
 
         internal bool IsLive()

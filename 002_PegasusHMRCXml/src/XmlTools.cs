@@ -76,7 +76,7 @@ namespace Pegasus.HMRCXml
         #endregion 
         #region substitution
         
-        internal Dictionary<string, string> CommonSubstitutions(string token, string entity, string dataType)
+        internal Dictionary<string, string> CommonSubstitutions(string token = null, string entity = null, string dataType = null)
         {
             return new Dictionary<string, string>
             {
