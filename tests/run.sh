@@ -2,5 +2,9 @@
 # Builds every part and runs all the tests, starting what they need (see README.md).
 set -euo pipefail
 cd "$(dirname "$0")/.."
+bash stubs/SqlServerOnMariaDb/start-mariadb.sh
+# Mono keeps the registry and the event log in folders of their own for the tests.
+export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$(mktemp -d)}"
+export MONO_EVENTLOG_TYPE="${MONO_EVENTLOG_TYPE:-local:$(mktemp -d)}"
 dotnet build Pegasus.slnx -nologo -v q
 xvfb-run -a dotnet test Pegasus.slnx --no-build -nologo

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using SchedulerInterfaces.Models;
+using Opera = Pegasus.ScheduleEditor.COpera;
 
 namespace Pegasus.Scheduler
 {

@@ -126,6 +126,7 @@ namespace Pegasus.Scheduler
         /// <param name="processName">Which of the entry points is being run</param>
         private void Finish(int maxDelaySeconds, string processName)
         {
+            ConfigurationManager.Shutdown();
             // AutoLog is off, so this line and the messages in Startup are the only start and stop
             // entries written to the event log.
             Program.WriteToEventLog(string.Format("Service Stopped"));

@@ -171,6 +171,51 @@ namespace Pegasus.Scheduler.EF
         public virtual Task Task { get; set; }
     }
 
+    public class Task
+    {
+        [Key, DatabaseGenerated(DatabaseGeneratedOption.Identity), ScaffoldColumn(false)]
+        public Int32 TaskId { get; set; }
+        [Required, MaxLength(64)]
+        public string Name { get; set; }
+        public string Description { get; set; }
+        [MaxLength(64)]
+        public string Owner { get; set; }
+        [MaxLength(64)]
+        public string Type { get; set; }
+        [MaxLength(16)]
+        public string ScheduleMode { get; set; }
+        [MaxLength(128)]
+        public string ScheduleDays { get; set; }
+        [MaxLength(8)]
+        public string ScheduleTime { get; set; }
+        public bool Enabled { get; set; }
+        public virtual ICollection<TaskParam> TaskParams { get; set; }
+        public virtual ICollection<TaskEvent> TaskEvents { get; set; }
+    }
+
+    public class TaskParam
+    {
+        [Key, DatabaseGenerated(DatabaseGeneratedOption.Identity), ScaffoldColumn(false)]
+        public Int32 TaskParamId { get; set; }
+        [Required, MaxLength(64)]
+        public string Name { get; set; }
+        public string Value { get; set; }
+        [Required]
+        public virtual Task Task { get; set; }
+    }
+
+    public class TaskEvent
+    {
+        [Key, DatabaseGenerated(DatabaseGeneratedOption.Identity), ScaffoldColumn(false)]
+        public Int32 TaskEventId { get; set; }
+        public DateTime When { get; set; }
+        [MaxLength(16)]
+        public string Results { get; set; }
+        public string Report { get; set; }
+        [Required]
+        public virtual Task Task { get; set; }
+    }
+
     public class QueuedTask
     {
         [Key, DatabaseGenerated(DatabaseGeneratedOption.Identity), ScaffoldColumn(false)]

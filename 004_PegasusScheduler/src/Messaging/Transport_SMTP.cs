@@ -62,7 +62,7 @@ namespace Pegasus.Scheduler.Messaging
                     
                     message.Attachments.Add(attach);
                 }
-                string imagesPath = Pegasus.Scheduler.Messaging.Utilities.GetWorkingPath("Images");
+                string imagesPath = Pegasus.Scheduler.Utilities.GetWorkingPath("Images");
                 mshtml.IHTMLDocument2 messageDoc = (mshtml.IHTMLDocument2)new mshtml.HTMLDocument();
                 messageDoc.write(body);
                 foreach (mshtml.IHTMLElement image in messageDoc.images)

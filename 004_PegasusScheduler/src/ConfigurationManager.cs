@@ -1,0 +1,106 @@
+using Pegasus.Scheduler.Messaging;
+using System;
+using System.IO;
+using System.Reflection;
+using System.ServiceModel;
+
+namespace Pegasus.Scheduler
+{
+    /// <summary>
+    /// The service's state and start-up: the machine settings, the database connection and the
+    /// scheduler endpoint.
+    /// </summary>
+    static class ConfigurationManager
+    {
+        private static ServiceHost host;
+
+        /// <summary>
+        /// Set by the stop path; the background workers finish when they see it.
+        /// </summary>
+        internal static bool ServiceStopping { get; set; }
+
+        internal static string FullVersionNumber
+        {
+            get { return SettingsManager.GetServiceVersion(); }
+        }
+
+        internal static string BuiltDateTimeFormatted
+        {
+            get { return File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location).ToString("dd/MM/yyyy HH:mm"); }
+        }
+
+        internal static string DBConnectionString
+        {
+            get
+            {
+                return Utilities.GetDbConnection(Utilities.GetSchedulerSetting("Database Server"),
+                    Utilities.GetSchedulerSetting("Database Name"),
+                    Utilities.GetSchedulerSetting("Database Security"));
+            }
+        }
+
+        /// <summary>
+        /// The database settings are there (server and database name).
+        /// </summary>
+        internal static bool Configured()
+        {
+            try
+            {
+                return Utilities.GetSchedulerSetting("Database Server") != string.Empty
+                    && Utilities.GetSchedulerSetting("Database Name") != string.Empty;
+            }
+            catch
+            {
+                // The registry key itself is missing.
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Open the scheduler endpoint and, when configured, start what the service runs.
+        /// </summary>
+        internal static bool FullInitialize()
+        {
+            try
+            {
+                ServiceStopping = false;
+                NetTcpBinding tcpBinding = new NetTcpBinding();
+                tcpBinding.MaxReceivedMessageSize = Int32.MaxValue;
+                tcpBinding.MaxBufferPoolSize = Int32.MaxValue;
+                tcpBinding.MaxBufferSize = Int32.MaxValue;
+                tcpBinding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
+                tcpBinding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
+                tcpBinding.Security.Mode = SecurityMode.None;
+                tcpBinding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+
+                host = new ServiceHost(typeof(SchedulerMessage));
+                host.AddServiceEndpoint(typeof(ISchedulerMessage), tcpBinding, Utilities.GetSchedulerSetting("Server Target"));
+                host.Open();
+
+                if (Configured())
+                {
+                    BackgroundMessenger.EnableMessaging();
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Program.WriteToEventLogError(Utilities.FormatException(ex));
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Tell the workers to finish and close the endpoint.
+        /// </summary>
+        internal static void Shutdown()
+        {
+            ServiceStopping = true;
+            if (host != null)
+            {
+                host.Abort();
+                host = null;
+            }
+        }
+    }
+}
