@@ -31,7 +31,13 @@ namespace Pegasus.Scheduler
 
         public string TestEmailSettings2(string senderAddress, string senderDisplay, string subject, string recipient, string body, Dictionary<string, string> settings)
         {
-            throw new NotImplementedException();
+            string transport;
+            settings.TryGetValue("Transport", out transport);
+            if (transport == "MSGraph")
+            {
+                return new Transport_Graph().Test(senderAddress, senderDisplay, subject, recipient, body, settings["TenantId"], settings["AppId"], settings["ClientSecret"]);
+            }
+            return "*Unknown transport " + transport;
         }
 
         public string RunTaskNow(string taskName)

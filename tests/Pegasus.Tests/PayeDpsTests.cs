@@ -23,13 +23,23 @@ namespace Pegasus.Tests
             server.Start();
         }
 
+        static readonly HashSet<int> given = new HashSet<int>();
+
+        /// <summary>A free port on 127.0.0.1, never the same one twice in a run.</summary>
         public static int FreePort()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
+            lock (given)
+            {
+                while (true)
+                {
+                    var probe = new TcpListener(IPAddress.Loopback, 0);
+                    probe.Start();
+                    var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                    probe.Stop();
+                    if (given.Add(port))
+                        return port;
+                }
+            }
         }
 
         public void Dispose() => server.Dispose();

@@ -8,16 +8,20 @@ using Microsoft.Win32;
 using Pegasus.Scheduler;
 using Pegasus.Scheduler.EF;
 using Xunit;
-using Connection = cli::Pegasus.Scheduler.Connection;
 
 namespace Pegasus.Tests
 {
     [Collection("Service")]
     public class ServiceTests
     {
-        readonly Connection cnx = new Connection();
+        readonly ServiceFixture service;
 
-        object Send(Func<cli::Pegasus.Scheduler.ISchedulerMessage, object> call) => cnx.SendCommand(() => call(cnx.Proxy));
+        public ServiceTests(ServiceFixture service)
+        {
+            this.service = service;
+        }
+
+        object Send(Func<cli::Pegasus.Scheduler.ISchedulerMessage, object> call) => service.Send(call);
 
         [Fact]
         public void SettingsAreSavedAndReadBackThroughTheEndpoint()
