@@ -80,6 +80,7 @@ namespace Pegasus.Scheduler
                 if (Configured())
                 {
                     BackgroundMessenger.EnableMessaging();
+                    TaskRunner.Start();
                 }
                 return true;
             }

@@ -42,32 +42,32 @@ namespace Pegasus.Scheduler
 
         public string RunTaskNow(string taskName)
         {
-            throw new NotImplementedException();
+            return TaskManager.RunTaskNow(taskName);
         }
 
         public string GetTaskList(string filter)
         {
-            throw new NotImplementedException();
+            return TaskManager.GetTaskList(filter);
         }
 
         public string SaveTask(string taskXml)
         {
-            throw new NotImplementedException();
+            return TaskManager.SaveTask(taskXml).ToString();
         }
 
         public string DeleteTask(int taskId)
         {
-            throw new NotImplementedException();
+            return TaskManager.DeleteTask(taskId).ToString();
         }
 
         public string GetTaskHistory(int taskId, bool justLastOnly)
         {
-            throw new NotImplementedException();
+            return TaskManager.GetTaskHistory(taskId, justLastOnly);
         }
 
         public string TaskIsRunning(int taskId)
         {
-            throw new NotImplementedException();
+            return TaskRunner.IsRunning(taskId).ToString();
         }
 
         public string GetSetting(string group, string name)
