@@ -498,7 +498,7 @@ namespace Pegasus.ScheduleEditor {
 			if (scope.Contains("00+"))
 				return "00+" + GetAdditionalSystems();
 
-			List<string> scopes = new List<string>(scope.Split(new char[] { ',' }));
+			List<string> scopes = new List<string>(scope.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 			scopes = scopes.Distinct().ToList();
 
 			if (scopes.Count > 0) {
