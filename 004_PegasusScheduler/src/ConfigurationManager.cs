@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 
 namespace Pegasus.Scheduler
 {
@@ -74,6 +75,9 @@ namespace Pegasus.Scheduler
                 tcpBinding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
 
                 host = new ServiceHost(typeof(SchedulerMessage));
+                // The clients keep their sessions open, one for each call the editor makes; Mono's
+                // default of 10 concurrent sessions would stall the eleventh.
+                host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000 });
                 host.AddServiceEndpoint(typeof(ISchedulerMessage), tcpBinding, Utilities.GetSchedulerSetting("Server Target"));
                 host.Open();
 

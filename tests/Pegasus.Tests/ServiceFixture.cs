@@ -54,9 +54,10 @@ namespace Pegasus.Tests
             service = new SchedulerService();
             service.OnStartDebug(new string[0]);
             Assert.True(service.InitPassed);
-            // One client for all the tests: under Mono a client channel that is made and left
-            // unopened holds up the service's next connection.
+            // One client for all the tests, opened at once: under Mono a client channel that is
+            // made and left unopened holds up the service's next connection.
             Client = new cli::Pegasus.Scheduler.Connection();
+            Assert.Equal(true, Send(p => p.TestConnection()));
         }
 
         internal cli::Pegasus.Scheduler.Connection Client { get; }

@@ -147,7 +147,7 @@ namespace Pegasus.ScheduleEditor {
 			task.ClearParams();
 			foreach (TextBox param in pnlParams.Controls.OfType<TextBox>())
 				task.AddParam(param.Name, param.Text);
-			if (chainDetails.Visible)
+			if (task.TaskType == "ChainedTasks")
 				task.AddParam("Steps", chainDetails.ParamSteps);
 			task.AddParam("Version", Program.ActiveVariant);
 
