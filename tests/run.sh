@@ -7,4 +7,7 @@ bash stubs/SqlServerOnMariaDb/start-mariadb.sh
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$(mktemp -d)}"
 export MONO_EVENTLOG_TYPE="${MONO_EVENTLOG_TYPE:-local:$(mktemp -d)}"
 dotnet build Pegasus.slnx -nologo -v q
-xvfb-run -a dotnet test Pegasus.slnx --no-build -nologo
+log=$(mktemp)
+xvfb-run -a dotnet test Pegasus.slnx --no-build -nologo | tee "$log"
+# The plain closing line: "N passed, N failed".
+sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\),.*/\2 passed, \1 failed/p' "$log" | tail -1

@@ -88,6 +88,15 @@ namespace Pegasus.Tests
                 Assert.Equal("Step|AC", chain.GetParamValue("Steps"));
                 Assert.Equal("Scheduler", chain.GetParamValue("Version"));
                 Assert.Contains("EditorChain", form.lsvTasks.Items.Cast<ListViewItem>().Select(i => i.Text));
+
+                form.cmdNew.PerformClick();
+                form.txtName.Text = "EditorProgram";
+                form.cboType.SelectedItem = "RunProgram";
+                form.pnlParams.Controls["Command"].Text = "date";
+                form.SaveTask();
+                var program = new CTasks().LoadTask("EditorProgram");
+                Assert.Equal("date", program.GetParamValue("Command"));
+                Assert.Equal(CTask.TaskSchedModes.WEEKDAYS, program.TaskSchedMode);
             }
         }
 

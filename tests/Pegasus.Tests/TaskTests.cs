@@ -78,7 +78,7 @@ namespace Pegasus.Tests
             service.Send(p => p.RunTaskNow("ChainGoesOn"));
             var goesOnRun = WaitForHistory(goesOn).Single();
             Assert.Equal("Failed", (string)goesOnRun.Attribute("results"));
-            Assert.Equal(1, History(pass).Length);
+            Assert.Single(History(pass));
             Assert.Equal("broken", (string)History(fail).Single().Attribute("report"));
 
             service.Send(p => p.RunTaskNow("ChainStops"));
@@ -86,7 +86,7 @@ namespace Pegasus.Tests
             Assert.Equal("Failed", (string)stopsRun.Attribute("results"));
             Assert.Contains("Chain stopped.", (string)stopsRun.Attribute("report"));
             Assert.Equal(2, History(fail).Length);
-            Assert.Equal(1, History(pass).Length);
+            Assert.Single(History(pass));
         }
 
         [Fact]
