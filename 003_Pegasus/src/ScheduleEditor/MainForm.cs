@@ -81,7 +81,7 @@ namespace Pegasus.ScheduleEditor {
 			lsvTasks.Items.Clear();
 			tasks.LoadAllTasks();
 			foreach (CTask task in tasks.Tasks()) {
-				ListViewItem item = new ListViewItem(new[] { task.TaskName, task.TaskDescription, task.TaskSummary, task.TaskLastResults.Results });
+				ListViewItem item = new ListViewItem(new[] { task.TaskName, task.TaskDescription, task.TaskSummary.Replace("\n", " "), task.TaskLastResults.Results });
 				item.Tag = task;
 				lsvTasks.Items.Add(item);
 			}
