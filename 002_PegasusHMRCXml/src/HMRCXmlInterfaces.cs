@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace Pegasus.HMRCXmlInterfaces
 {
@@ -8,9 +7,7 @@ namespace Pegasus.HMRCXmlInterfaces
     /// </summary>
     public interface IApiControl
     {
-        void SetOverride(string name, string value);
         string GetOverride(string name);
-        Dictionary<string, string> GetOverridesWithPrefix(string prefix);
     }
 
     public interface IPayeDps

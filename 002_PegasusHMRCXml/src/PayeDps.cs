@@ -68,7 +68,7 @@ namespace Pegasus.HMRCXml
         }
 
         /// <summary>
-        /// Unlike HttpTools.GoodResult this sets neither Success nor logging.
+        /// Unlike HttpTools.GoodResult this does no logging.
         /// </summary>
         private IResult GoodResult(string message)
         {
@@ -76,6 +76,7 @@ namespace Pegasus.HMRCXml
             {
                 ResponseCode = (int)System.Net.HttpStatusCode.OK,
                 ResponseType = ResponseType.OK,
+                Success = true,
                 Message = message,
             };
         }

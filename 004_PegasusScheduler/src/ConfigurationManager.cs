@@ -76,8 +76,8 @@ namespace Pegasus.Scheduler
 
                 host = new ServiceHost(typeof(SchedulerMessage));
                 // The clients keep their sessions open, one for each call the editor makes; Mono's
-                // default of 10 concurrent sessions would stall the eleventh.
-                host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000 });
+                // defaults (10 concurrent sessions, 16 calls and instances) would stall the later ones.
+                host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000, MaxConcurrentCalls = 1000, MaxConcurrentInstances = 1000 });
                 host.AddServiceEndpoint(typeof(ISchedulerMessage), tcpBinding, Utilities.GetSchedulerSetting("Server Target"));
                 host.Open();
 

@@ -1,7 +1,7 @@
 // COMPILE-TIME STAND-IN for goappusr.clsUser, the ERP's COM component that CGoApps creates by its
-// CLSID to read the ERP's systems and companies. Mono has no COM, so the component cannot be
-// created here (PLAN.md); this type only lets the editor compile, with the members CGoApps calls,
-// and each of them says that the component is not available.
+// CLSID to read the ERP's systems and companies. Mono has no COM (creating a type by its CLSID
+// aborts the process), so the component cannot be created here; this type only lets the editor
+// compile, with the members CGoApps calls, and each of them says that the component is not available.
 using System;
 
 namespace goappusr

@@ -101,6 +101,19 @@ namespace Pegasus.Tests
         }
 
         [Fact]
+        public void ManyCallsEachOnANewConnectionAreAllAnswered()
+        {
+            // As CTask does: a new Connection for each call, its session left open.
+            var calls = System.Threading.Tasks.Task.Run(() => Enumerable.Range(0, 40).Count(i =>
+            {
+                var cnx = new editor::Pegasus.Scheduler.Connection();
+                return (bool)cnx.SendCommand(() => cnx.Proxy.TestConnection());
+            }));
+            Assert.True(calls.Wait(TimeSpan.FromSeconds(60)), "a call was not answered");
+            Assert.Equal(40, calls.Result);
+        }
+
+        [Fact]
         public void ChainDetailsKeepsTheStepsAndShowsAMissingOneRed()
         {
             SaveModelTask("Known");

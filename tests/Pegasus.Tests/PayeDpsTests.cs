@@ -107,7 +107,9 @@ namespace Pegasus.Tests
             dps.DpsQuery(User, Password, EmpRef, "P6", "0", null);
             Assert.Equal(1, SignIns);
 
-            dps.DeleteToken(User);
+            var deleted = dps.DeleteToken(User);
+            Assert.True(deleted.Success);
+            Assert.Equal(ResponseType.OK, deleted.ResponseType);
             dps.DpsQuery(User, Password, EmpRef, "P6", "0", null);
             Assert.Equal(2, SignIns);
 

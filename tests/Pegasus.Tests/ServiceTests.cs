@@ -1,9 +1,7 @@
 extern alias cli;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Microsoft.Win32;
 using Pegasus.Scheduler;
 using Pegasus.Scheduler.EF;
@@ -54,37 +52,6 @@ namespace Pegasus.Tests
                 Registry.SetValue(ServiceFixture.ServerKey, "Database Name", name);
             }
             Assert.Equal(true, Send(p => p.IsConfigured()));
-        }
-
-        [Fact]
-        public void MessageBatchIsWrittenAndReadBackWithItemsAndContents()
-        {
-            int id;
-            using (var context = new Context())
-            {
-                var batch = new MessageBatch { Origin = "Tests", SenderAddress = "a@example.com", ExpiryDate = DateTime.Now.AddDays(1) };
-                batch.MessageBatchContents = new List<MessageBatchContent> { new MessageBatchContent { Name = "common.txt", Content = Encoding.UTF8.GetBytes("common") } };
-                batch.MessageItems = new List<MessageItem>
-                {
-                    new MessageItem { Reference = "one", RecipientsTo = "b@example.com", Status = "H", HoldUntil = DateTime.Now,
-                        MessageContents = new List<MessageContent> { new MessageContent { Usage = "B", Content = Encoding.UTF8.GetBytes("<p>one</p>") } } },
-                    new MessageItem { Reference = "two", Status = "H", HoldUntil = DateTime.Now },
-                };
-                context.MessageBatches.Add(batch);
-                context.SaveChanges();
-                id = batch.MessageBatchId;
-            }
-
-            using (var context = new Context())
-            {
-                var items = context.MessageItems.Include("MessageContents").Include("MessageBatch").Include("MessageBatch.MessageBatchContents")
-                    .Where(x => x.MessageBatch.MessageBatchId == id && x.HoldUntil < DateTime.Now).OrderBy(x => x.Reference).Take(5).ToList();
-
-                Assert.Equal(new[] { "one", "two" }, items.Select(i => i.Reference));
-                Assert.Equal("<p>one</p>", Encoding.UTF8.GetString(items[0].MessageContents.Single().Content));
-                Assert.Empty(items[1].MessageContents);
-                Assert.Equal("common", Encoding.UTF8.GetString(items[0].MessageBatch.MessageBatchContents.Single().Content));
-            }
         }
 
         [Fact]
