@@ -60,6 +60,8 @@ namespace Pegasus.ScheduleEditor {
 			}
 			Controls.Add(details);
 			Controls.Add(lsvTasks);
+			AutoScaleDimensions = new SizeF(6F, 13F);
+			AutoScaleMode = AutoScaleMode.Font;
 
 			foreach (CTaskParamsReader.TaskDef def in CTaskParamsReader.GetAllTaskTypes(family, Program.ActiveVariant))
 				cboType.Items.Add(def.Tname);
