@@ -15,7 +15,13 @@ namespace Pegasus.Scheduler
 				var blah = new Func<Object>(() => {
 					return cnx.Proxy.RunTaskNow(taskName);
 				});
-				cnx.SendCommand(blah);
+				// The server and SendCommand answer a failure with text that starts with '*'.
+				string result = cnx.SendCommand(blah).ToString();
+				if (result.StartsWith("*"))
+				{
+					Console.Error.WriteLine(taskName + ": " + result.Substring(1));
+					Environment.ExitCode = 1;
+				}
 			}
 		}
 	}

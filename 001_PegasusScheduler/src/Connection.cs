@@ -37,8 +37,8 @@ namespace Pegasus.Scheduler
 			tcpBinding.MaxBufferSize = Int32.MaxValue;
 			tcpBinding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
 			tcpBinding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
-			tcpBinding.Security.Mode = SecurityMode.None;
-			tcpBinding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+			tcpBinding.Security.Mode = SecurityMode.Transport;
+			tcpBinding.Security.Transport.ClientCredentialType = TcpClientCredentialType.Windows;
 			
 			
 			EndpointAddress endpoint = new EndpointAddress(

@@ -26,8 +26,8 @@ namespace Pegasus.Scheduler
             }
         }
         /// <summary>
-        /// Creates a WCF proxy based on TCP, without security. It creates the proxy 
-        /// without caring if the endpoint can actually be connected to.
+        /// Creates a WCF proxy based on TCP, secured with the user's Windows credentials. It creates
+        /// the proxy without caring if the endpoint can actually be connected to.
         /// </summary>
         private void MakeProxy()
         {
@@ -37,8 +37,8 @@ namespace Pegasus.Scheduler
             tcpBinding.MaxBufferSize = Int32.MaxValue;
             tcpBinding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
             tcpBinding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
-            tcpBinding.Security.Mode = SecurityMode.None;
-            tcpBinding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+            tcpBinding.Security.Mode = SecurityMode.Transport;
+            tcpBinding.Security.Transport.ClientCredentialType = TcpClientCredentialType.Windows;
             EndpointAddress tcpEndpoint = new EndpointAddress(new Uri(GetEndpoint()), new SpnEndpointIdentity(""));
             tcpFactory = new ChannelFactory<ISchedulerMessage>(tcpBinding, tcpEndpoint);
 
