@@ -52,6 +52,7 @@ namespace Pegasus.Tests
             task.AddParam("Path", "/bin/");
             task.AddParam("Command", "echo");
             task.AddParam("Arguments", "a < b & c");
+            task.AddParam("INI", "Title=\"Tom & Jerry's\"");
             task.AddParam("Version", "Scheduler");
             Assert.True(task.SaveTask());
             return task;
@@ -68,6 +69,12 @@ namespace Pegasus.Tests
             var loaded = tasks.LoadTask("Model");
             Assert.True(loaded.Equals(task));
             Assert.Equal(CTask.TaskStatuses.LOADED, loaded.TaskStatus);
+
+            // A type starting with '*' that has no AppUser param is part-defined.
+            task.TaskName = "ModelStar";
+            task.TaskType = "*Model";
+            Assert.True(task.SaveTask());
+            Assert.Equal(CTask.TaskStatuses.PARTDEFINED, tasks.LoadTask("ModelStar").TaskStatus);
         }
 
         [Fact]

@@ -129,9 +129,9 @@ namespace Pegasus.ScheduleEditor {
 				XmlNodeList paramsNodes = taskNode.SelectSingleNode("descendant::Params").ChildNodes;
 
 				foreach (XmlNode paramNode in paramsNodes) {
-					// Param text is unescaped here only for &lt; and &gt;, matching the escaping
-					// done on save.
-					AddParam(paramNode.Attributes["name"].Value, paramNode.InnerText.Replace("&lt;", "<").Replace("&gt;", ">"));
+					// Param text is unescaped here for the five entities of the escaping done on save,
+					// &amp; last.
+					AddParam(paramNode.Attributes["name"].Value, paramNode.InnerText.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&"));
 				}
 
 				// Fetches history from the scheduler service during construction, so loading tasks
@@ -144,7 +144,7 @@ namespace Pegasus.ScheduleEditor {
 				// Types starting with "*" count as part-defined until an AppUser param has a
 				// value; a missing AppUser param also reads as empty.
 				if (TaskType.StartsWith("*")) {
-					if (taskParams.Find(x => x.ParamName == "AppUser").ParamValue == string.Empty) {
+					if (GetParamValue("AppUser") == string.Empty) {
 						TaskStatus = TaskStatuses.PARTDEFINED;
 						TaskIsPartDefined = true;
 					}
@@ -166,7 +166,7 @@ namespace Pegasus.ScheduleEditor {
 				sum = sum + " at " + TaskSchedTime + "\n";
 				// The company count is derived from list length, assuming four characters per
 				// entry including the comma: 3 characters gives (3+1)/4 = 1 company.
-				if (GetParamValue("Companies").Length == 3)
+				if (GetParamValue("Companies").Length >= 3)
 				sum = sum + "For " + (GetParamValue("Companies").Length + 1) / 4 + ((GetParamValue("Companies").Length + 1) / 4 == 1 ? " company" : " companies") + " \n";
 				sum += "Edit task for more details";
 				return sum;

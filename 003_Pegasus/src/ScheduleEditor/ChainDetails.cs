@@ -293,8 +293,8 @@ namespace Pegasus.ScheduleEditor
 			int swapItemIndex = selectedItemIndex + ((moveUp) ? -1 : 1);
 			if (swapItemIndex != -1 && swapItemIndex != listViewToChange.Items.Count)
 			{
-				// Only texts and icons are swapped; the ListViewItem objects stay at their
-				// positions.
+				// Only texts, icons and text colours are swapped; the ListViewItem objects stay at
+				// their positions.
 				for (int subItemIndex = 0; subItemIndex < listViewToChange.Items[selectedItemIndex].SubItems.Count; subItemIndex++)
 				{
 					tempString = listViewToChange.Items[swapItemIndex].SubItems[subItemIndex].Text;
@@ -304,6 +304,9 @@ namespace Pegasus.ScheduleEditor
 				tempImgnum = listViewToChange.Items[swapItemIndex].ImageIndex;
 				listViewToChange.Items[swapItemIndex].ImageIndex = listViewToChange.Items[selectedItemIndex].ImageIndex;
 				listViewToChange.Items[selectedItemIndex].ImageIndex = tempImgnum;
+				Color tempColor = listViewToChange.Items[swapItemIndex].ForeColor;
+				listViewToChange.Items[swapItemIndex].ForeColor = listViewToChange.Items[selectedItemIndex].ForeColor;
+				listViewToChange.Items[selectedItemIndex].ForeColor = tempColor;
 
 				// With MultiSelect off, selecting the neighbour moves the selection and raises
 				// StepSelected, which updates selectedItem.
@@ -412,6 +415,7 @@ namespace Pegasus.ScheduleEditor
 				textSize = g.MeasureString(biggestItem.Text, biggestItem.Font);
 				if (textSize.Width > biggestMenuWidth) biggestMenuWidth = textSize.Width;
 			}
+			g.Dispose();
 			// AutoSize must be off or the width set below is recalculated.
 			mnuPopup.AutoSize = false;
 			// Widest text plus 20 padding, plus 25 for the image margin when shown. A 180.4 wide

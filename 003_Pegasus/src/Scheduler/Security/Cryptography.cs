@@ -66,7 +66,7 @@ namespace Pegasus.Scheduler.Security
 							byte[] array3 = Convert.FromBase64String(source.Substring(1));
 							((Stream)cryptoStream).Write(array3, 0, array3.Length);
 							((System.Security.Cryptography.CryptoStream)cryptoStream).Flush();
-							return (!num2) ? Encoding.UTF8.GetString(memoryStream2.ToArray()).Replace("\0", string.Empty) : memoryStream2.ToArray().ToUncompressedString().Replace("\0", string.Empty);
+							return (!num2) ? Encoding.UTF8.GetString(memoryStream2.ToArray()).TrimEnd('\0') : memoryStream2.ToArray().ToUncompressedString().TrimEnd('\0');
 						}
 					}
 				}
