@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml;
 using Pegasus.HMRCXmlInterfaces;
 
@@ -34,7 +36,7 @@ namespace Pegasus.HMRCXml
             if (storedToken != null)
             {
                 // If the token hasn't expired, and the GG Password hasn't changed, then resue the token...
-                if ((DateTime.Now - storedToken.IssuedAt) < _maxTokenAge && storedToken.GGPassword == ggPassword)
+                if ((DateTime.Now - storedToken.IssuedAt) < _maxTokenAge && storedToken.GGPassword == PasswordHash(ggUsername, ggPassword))
                 {
                     _hostLogging?.LogInfo("Token", "Reusing for " + ggUsername);
                     token = storedToken.Content;
@@ -47,15 +49,26 @@ namespace Pegasus.HMRCXml
 
             if (RequestToken(ggUsername, ggPassword, out token))
             {
-                // The password is stored with the token so a later password change forces a new
-                // sign-in.
-                var newToken = new PersistableToken { Identity = ggUsername, GGPassword = ggPassword, IssuedAt = DateTime.Now, Content = token };
+                // A hash of the password is stored with the token so a later password change forces
+                // a new sign-in.
+                var newToken = new PersistableToken { Identity = ggUsername, GGPassword = PasswordHash(ggUsername, ggPassword), IssuedAt = DateTime.Now, Content = token };
                 _hostLogging?.LogInfo("Token", "Saving for " + ggUsername);
                 _hostStorage.SaveToken(newToken);
                 return true;
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// PBKDF2 of the password, salted with a SHA-256 of the username, so storage never holds the
+        /// password itself.
+        /// </summary>
+        private static string PasswordHash(string ggUsername, string ggPassword)
+        {
+            using (var sha = SHA256.Create())
+            using (var pbkdf2 = new Rfc2898DeriveBytes(ggPassword, sha.ComputeHash(Encoding.UTF8.GetBytes(ggUsername)), 10000))
+                return Convert.ToBase64String(pbkdf2.GetBytes(32));
         }
 
         private bool RequestToken(string ggUsername, string ggPassword, out string token)

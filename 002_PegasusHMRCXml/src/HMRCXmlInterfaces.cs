@@ -66,6 +66,7 @@ namespace Pegasus.HMRCXmlInterfaces
     public class PersistableToken
     {
         public string Identity { get; set; }
+        /// <summary>A hash of the password the token was issued for, never the password.</summary>
         public string GGPassword { get; set; }
         public DateTime IssuedAt { get; set; }
         public string Content { get; set; }

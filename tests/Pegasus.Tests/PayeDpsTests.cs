@@ -106,6 +106,7 @@ namespace Pegasus.Tests
             dps.DpsQuery(User, Password, EmpRef, "P6", "0", null);
             dps.DpsQuery(User, Password, EmpRef, "P6", "0", null);
             Assert.Equal(1, SignIns);
+            Assert.DoesNotContain(Password, tokens[User].GGPassword);
 
             var deleted = dps.DeleteToken(User);
             Assert.True(deleted.Success);
