@@ -52,7 +52,7 @@ namespace Pegasus.Scheduler
             }
             catch
             {
-                // The registry key itself is missing.
+                // The registry cannot be read.
                 return false;
             }
         }

@@ -62,39 +62,44 @@ namespace Pegasus.Scheduler
 
             string operaSystemFolder = Opera.GetOperaSystemFolder(variant);
 
-            if (instance.Setup(operaSystemFolder, user, systemNumber.ToString(), companyList))
+            try
             {
-                string[] n2 = warningTime.Split(' ');
-                int preTime = int.Parse(n2[0]);
-                string preTimeUnit = n2[1].Substring(0, 1);
-                string lockMethod = isLockout ? "shutdown" : "X";
-
-                // Plain messages ignore the requested warning time and always use 60 minutes.
-                if (!isLockout)
+                if (instance.Setup(operaSystemFolder, user, systemNumber.ToString(), companyList))
                 {
-                    preTime = 60;
-                    preTimeUnit = "M";
-                }
+                    string[] n2 = warningTime.Split(' ');
+                    int preTime = int.Parse(n2[0]);
+                    string preTimeUnit = n2[1].Substring(0, 1);
+                    string lockMethod = isLockout ? "shutdown" : "X";
 
-                string extra = string.Empty;
+                    // Plain messages ignore the requested warning time and always use 60 minutes.
+                    if (!isLockout)
+                    {
+                        preTime = 60;
+                        preTimeUnit = "M";
+                    }
 
-                retVal = instance.WriteMessage(systemNumber.ToString(), companyList, baseDate, startTime, preTimeUnit, preTime, lockMethod,
-                    "Scheduler", message, extra, isLockout, repeatMode, 1, days, "M", isForced);
+                    string extra = string.Empty;
 
-                // Commas are stripped from the returned identifier because the list built by
-                // MakeNotification uses commas as its separator.
-                retVal = retVal.Replace(",", string.Empty);
+                    retVal = instance.WriteMessage(systemNumber.ToString(), companyList, baseDate, startTime, preTimeUnit, preTime, lockMethod,
+                        "Scheduler", message, extra, isLockout, repeatMode, 1, days, "M", isForced);
 
-                // A lockout's duration is set to 60 straight after creation, and only when an
-                // identifier came back.
-                if (retVal != string.Empty && isLockout)
-                {
-                    instance.ChangeLockoutDuration(retVal, 60);
+                    // Commas are stripped from the returned identifier because the list built by
+                    // MakeNotification uses commas as its separator.
+                    retVal = retVal.Replace(",", string.Empty);
+
+                    // A lockout's duration is set to 60 straight after creation, and only when an
+                    // identifier came back.
+                    if (retVal != string.Empty && isLockout)
+                    {
+                        instance.ChangeLockoutDuration(retVal, 60);
+                    }
                 }
             }
-
-            // CloseData runs even when Setup fails, but is skipped if any earlier call throws.
-            instance.CloseData();
+            finally
+            {
+                // CloseData runs whether Setup fails, succeeds or a later call throws.
+                instance.CloseData();
+            }
 
             return retVal;
         }

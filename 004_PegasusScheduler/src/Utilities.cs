@@ -24,8 +24,8 @@ namespace Pegasus.Scheduler
         internal static string GetSchedulerSetting(string setting)
         {
             // The empty default covers a missing value name under an existing key. GetValue
-            // returns null when the key itself is absent.
-            return Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Pegasus\\Scheduler Server", setting, string.Empty).ToString();
+            // returns null when the key itself is absent, which also reads as empty.
+            return Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Pegasus\\Scheduler Server", setting, string.Empty)?.ToString() ?? string.Empty;
         }
 
 

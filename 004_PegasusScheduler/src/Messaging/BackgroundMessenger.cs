@@ -116,7 +116,7 @@ namespace Pegasus.Scheduler.Messaging
             List<int> batchTouched = new List<int>();
             List<SMTPAttach> commonAttachments = new List<SMTPAttach>();
             int lastBatch = -1;
-            Context context = Pegasus.Scheduler.EF.ContextWrapper.NewContext();
+            using Context context = Pegasus.Scheduler.EF.ContextWrapper.NewContext();
             if (context.MessageItems.Any(x => x.Status == "R"))
             {
                 List<MessageItem> items = context.MessageItems.Include("MessageContents").Include("MessageBatch").Include("MessageBatch.MessageBatchContents").Where(x => x.Status == "R" && x.HoldOther == null && x.HoldUntil < DateTime.Now).OrderBy(o => o.MessageBatch.MessageBatchId).Take(maxMessagesToGetAtOneTime).ToList();

@@ -127,7 +127,7 @@ subject, string recipient, string body, string serverName, int serverPort, strin
                     {
                         sender = new MailAddress(senderAddress);
                     }
-                    MailMessage message = new MailMessage();
+                    using MailMessage message = new MailMessage();
                     message.From = sender;
                     message.Subject = subject;
                     message.Body = body;
