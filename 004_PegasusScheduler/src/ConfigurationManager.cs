@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Description;
+using System.Threading;
 
 namespace Pegasus.Scheduler
 {
@@ -78,6 +79,12 @@ namespace Pegasus.Scheduler
                 // The clients keep their sessions open, one for each call the editor makes; Mono's
                 // defaults (10 concurrent sessions, 16 calls and instances) would stall the later ones.
                 host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000, MaxConcurrentCalls = 1000, MaxConcurrentInstances = 1000 });
+                // Under Mono each open session also holds a pool thread in a blocking read, and the
+                // pool grows past its floor slowly, if at all, while calls keep completing: the task
+                // runner's output readers would wait behind the sessions. A thread for each session,
+                // and as many again for the rest.
+                ThreadPool.SetMaxThreads(2000, 2000);
+                ThreadPool.SetMinThreads(2000, 2000);
                 host.AddServiceEndpoint(typeof(ISchedulerMessage), tcpBinding, Utilities.GetSchedulerSetting("Server Target"));
                 host.Open();
 
