@@ -11,12 +11,8 @@ namespace Pegasus.Scheduler
 
 			foreach (string taskName in args)
 			{
-			
-				var blah = new Func<Object>(() => {
-					return cnx.Proxy.RunTaskNow(taskName);
-				});
 				// The server and SendCommand answer a failure with text that starts with '*'.
-				string result = cnx.SendCommand(blah).ToString();
+				string result = cnx.SendCommand(() => cnx.Proxy.RunTaskNow(taskName)).ToString();
 				if (result.StartsWith("*"))
 				{
 					Console.Error.WriteLine(taskName + ": " + result.Substring(1));

@@ -32,8 +32,8 @@ namespace Pegasus.Scheduler
 		private void MakeProxy()
 		{
 			NetTcpBinding tcpBinding = new NetTcpBinding();
-			tcpBinding.MaxReceivedMessageSize = 2147483647;
-			tcpBinding.MaxBufferPoolSize = 2147483647;
+			tcpBinding.MaxReceivedMessageSize = Int32.MaxValue;
+			tcpBinding.MaxBufferPoolSize = Int32.MaxValue;
 			tcpBinding.MaxBufferSize = Int32.MaxValue;
 			tcpBinding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
 			tcpBinding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
