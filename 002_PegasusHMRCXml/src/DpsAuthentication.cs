@@ -85,10 +85,10 @@ namespace Pegasus.HMRCXml
             soapXml.LoadXml(xmlResult);
             // GetElementsByTagName matches the prefixed name, so a response using a different
             // prefix falls through to the error branch.
-            var errNode = soapXml.GetElementsByTagName("ns:DPSrequestTokenResponse")[0];
-            if (errNode != null)
+            var responseNode = soapXml.GetElementsByTagName("ns:DPSrequestTokenResponse")[0];
+            if (responseNode != null)
             {
-                var tokenHolder = errNode.FirstChild.InnerText;
+                var tokenHolder = responseNode.FirstChild.InnerText;
                 // Drops the first 9 characters, the length of "<![CDATA[", and the Replace removes
                 // the closing "]]>".
                 tokenHolder = tokenHolder.Remove(0, 9);
@@ -99,7 +99,7 @@ namespace Pegasus.HMRCXml
 
             // If neither the token response nor a DPSerror node is present, errNode is null and
             // the next line throws.
-            errNode = soapXml.GetElementsByTagName("dps:DPSerror")[0];
+            var errNode = soapXml.GetElementsByTagName("dps:DPSerror")[0];
             var category = errNode.Attributes["category"].InnerText;
             var errCode = errNode.Attributes["errorCode"].InnerText;
             var errVal = errNode.Attributes["description"].InnerText;

@@ -38,8 +38,7 @@ namespace Pegasus.HMRCXml
             // DPSerror.
             if (xmlResult.Contains("DPSdate2indexResult"))
             {
-                var newFromIndex = _xmlTools.GetSingleSoapValue(xmlResult, "n1:DPSdate2indexResult");
-                fromIndex = newFromIndex;
+                fromIndex = _xmlTools.GetSingleSoapValue(xmlResult, "n1:DPSdate2indexResult");
                 _hostLogging?.LogInfo("DateToIndex", "Converted to " + fromIndex);
                 // LastError is reset on success so a previous failure is not returned by a later
                 // call.

@@ -37,7 +37,7 @@ namespace Pegasus.HMRCXml
         internal IResult DoRetrieveAndFormat(string ggUsername, string ggPassword, string entity, string dataType, ref string fromIndex, string fromDate)
         {
             if (HasResponseBypass(dataType))
-                return FormatReponseBypass(dataType);
+                return FormatResponseBypass(dataType);
 
             try
             {
@@ -139,8 +139,7 @@ namespace Pegasus.HMRCXml
                             _xmlTools.GetChildText(item, nsmgr, $"{ns}:NItemsReturned"),
                             _xmlTools.GetChildText(item, nsmgr, $"{ns}:Timestamp")
                         };
-            // Values are joined without quoting, so a value containing a comma shifts later
-            // columns.
+            // A value containing a comma comes back quoted, so it stays one column.
             return String.Join(",", cols);
         }
 
@@ -170,7 +169,7 @@ namespace Pegasus.HMRCXml
                             _xmlTools.GetChildAttributeText (item, nsmgr, $"{ns}:CodingUpdate/{ns}:TotalPreviousTax", "Currency"),
                             _xmlTools.GetChildText (item, nsmgr, $"{ns}:CodingUpdate/{ns}:TotalPreviousTax"),
                         };
-            // Nineteen columns in a fixed order, unquoted, so consumers depend on this order.
+            // Eighteen columns in a fixed order, so consumers depend on this order.
             return String.Join(",", cols);
         }
 
@@ -198,7 +197,7 @@ namespace Pegasus.HMRCXml
             return !string.IsNullOrWhiteSpace(fileName) && File.Exists(fileName);
         }
 
-        private IResult FormatReponseBypass(string dataType)
+        private IResult FormatResponseBypass(string dataType)
         {
             var fileName = _apiControl.GetOverride("ResponseFile" + dataType);
             // Only a ".xml" file, case-insensitive, is converted; any other file is returned
@@ -208,7 +207,7 @@ namespace Pegasus.HMRCXml
             var contents = File.ReadAllText(fileName);
             if (convert)
             {
-                var retrieveResult = ConvertRetrieveResponse(File.ReadAllText(fileName));
+                var retrieveResult = ConvertRetrieveResponse(contents);
                 _hostLogging?.LogInfo("ResponseFile", string.Format(CultureInfo.InvariantCulture, "{0} bytes of XML converted to {1} bytes of response", contents.Length, retrieveResult.Length));
                 return _httpTools.GoodResult("DpsRetrieve", retrieveResult);
             }

@@ -51,14 +51,14 @@ namespace Pegasus.HMRCXml
         {
             try
             {
-                var dpsEndpoint = (HttpWebRequest)WebRequest.Create(endpointUriString);
-                dpsEndpoint.Method = "POST";
-                dpsEndpoint.ContentType = "application/soap+xml; charset=utf-8";
+                var dpsRequest = (HttpWebRequest)WebRequest.Create(endpointUriString);
+                dpsRequest.Method = "POST";
+                dpsRequest.ContentType = "application/soap+xml; charset=utf-8";
                 // ContentLength is in UTF-8 bytes, not characters, matching the StreamWriter's
                 // default UTF-8 encoding.
-                dpsEndpoint.ContentLength = Encoding.UTF8.GetByteCount(requestBody);
+                dpsRequest.ContentLength = Encoding.UTF8.GetByteCount(requestBody);
 
-                using (var requestWriter = new StreamWriter(dpsEndpoint.GetRequestStream()))
+                using (var requestWriter = new StreamWriter(dpsRequest.GetRequestStream()))
                 {
                     requestWriter.Write(requestBody);
                     requestWriter.Close();
@@ -66,7 +66,7 @@ namespace Pegasus.HMRCXml
 
                 // Invoke the webservice and read back its response...
                 string xmlResult;
-                using (var responseReader = new StreamReader(dpsEndpoint.GetResponse().GetResponseStream()))
+                using (var responseReader = new StreamReader(dpsRequest.GetResponse().GetResponseStream()))
                     xmlResult = responseReader.ReadToEnd();
 
                 return xmlResult;

@@ -49,10 +49,10 @@ namespace Pegasus.HMRCXml
 
         public IResult DpsRetrieve(string ggUsername, string ggPassword, string entity, string dataType, string fromIndex, string fromDate)
         {
-            var doRetrive = new DpsRetrieve(_hostStorage, _hostLogging, _apiControl);
+            var doRetrieve = new DpsRetrieve(_hostStorage, _hostLogging, _apiControl);
             // fromIndex is passed by ref, but as a parameter here, so the converted index is not
             // returned to the caller.
-            return doRetrive.DoRetrieveAndFormat(ggUsername, ggPassword, entity, dataType, ref fromIndex, fromDate);
+            return doRetrieve.DoRetrieveAndFormat(ggUsername, ggPassword, entity, dataType, ref fromIndex, fromDate);
         }
 
         private IResult ErrorResult(string action, ResponseType reason, string message)

@@ -29,9 +29,9 @@ namespace Pegasus.HMRCXml
         /// </summary>
         internal static bool EnsureOnlyOneProvided(string choice1, string choice2)
         {
-            var h1 = !String.IsNullOrWhiteSpace(choice1);
-            var h2 = !String.IsNullOrWhiteSpace(choice2);
-            return h1 ^ h2;
+            var hasChoice1 = !String.IsNullOrWhiteSpace(choice1);
+            var hasChoice2 = !String.IsNullOrWhiteSpace(choice2);
+            return hasChoice1 ^ hasChoice2;
         }
     }
 }
