@@ -41,9 +41,8 @@ namespace Pegasus.ScheduleEditor
             {
                 try
                 {
-                    Type comtype;
-                    comtype = Type.GetTypeFromCLSID(new Guid("3DDC9766-FD9B-41C0-A3A4-90F988B005FC"));
-                    goAppUsr = (goappusr.clsUser)Activator.CreateInstance(comtype);
+                    Type comType = Type.GetTypeFromCLSID(new Guid("3DDC9766-FD9B-41C0-A3A4-90F988B005FC"));
+                    goAppUsr = (goappusr.clsUser)Activator.CreateInstance(comType);
                 }
                 catch (Exception x)
                 {
@@ -54,14 +53,14 @@ namespace Pegasus.ScheduleEditor
                 goAppUsr.CALLINGPRODUCT = "DOTNET";
                 object operaIni = operaINIPath;
                 goAppUsr.SetOperaPath(ref operaIni);
-                object temp = "X";
+                object companyCode = "X";
 
                 try
                 {
                     // Runs a first call on the component so an exception here returns false
                     // instead of surfacing later; the company name result is discarded.
                     GetSystemsCount();
-                    string intitial = (string)goAppUsr.strCompanyName(ref temp);
+                    goAppUsr.strCompanyName(ref companyCode);
                 }
                 catch
                 {
