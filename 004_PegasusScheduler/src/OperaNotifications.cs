@@ -11,13 +11,13 @@ namespace Pegasus.Scheduler
         public static string MakeNotification(string variant, string user, string scope, string notify, int repeatMode, string days, string baseDate, string time)
         {
             string result = string.Empty;
-            string[] n1 = notify.Split('|');
-            string behaviour = n1[0];
+            string[] notifyParts = notify.Split('|');
+            string behaviour = notifyParts[0];
             // Only the first letter of the unit field is kept, e.g. "15|Minutes" gives "15 M".
-            string warningTime = n1[1] + " " + (n1[2].Substring(0, 1));
+            string warningTime = notifyParts[1] + " " + (notifyParts[2].Substring(0, 1));
             // The message is everything after the third '|', so it may itself contain '|'. The +3
             // counts the three separators consumed.
-            string message = notify.Substring(n1[0].Length + n1[1].Length + n1[2].Length + 3);
+            string message = notify.Substring(notifyParts[0].Length + notifyParts[1].Length + notifyParts[2].Length + 3);
 
             bool isLockout = behaviour == "Lockout only" || behaviour == "Shutdown";
             bool isForced = behaviour == "Shutdown";
@@ -66,9 +66,9 @@ namespace Pegasus.Scheduler
             {
                 if (instance.Setup(operaSystemFolder, user, systemNumber.ToString(), companyList))
                 {
-                    string[] n2 = warningTime.Split(' ');
-                    int preTime = int.Parse(n2[0]);
-                    string preTimeUnit = n2[1].Substring(0, 1);
+                    string[] warningParts = warningTime.Split(' ');
+                    int preTime = int.Parse(warningParts[0]);
+                    string preTimeUnit = warningParts[1].Substring(0, 1);
                     string lockMethod = isLockout ? "shutdown" : "X";
 
                     // Plain messages ignore the requested warning time and always use 60 minutes.
@@ -124,10 +124,10 @@ namespace Pegasus.Scheduler
                     {
                         // Every entry must hold a '|', otherwise indexing [1] throws and later
                         // entries are not processed.
-                        var val = splitID.Split('|')[0];
-                        var val2 = splitID.Split('|')[1];
-                        instance.SetSystemID(val);
-                        instance.DeleteMessage(val2);
+                        var systemID = splitID.Split('|')[0];
+                        var notificationID = splitID.Split('|')[1];
+                        instance.SetSystemID(systemID);
+                        instance.DeleteMessage(notificationID);
                     }
 
                 }
@@ -157,20 +157,20 @@ namespace Pegasus.Scheduler
                 {
                     foreach (var splitID in IDSplit)
                     {
-                        var val = splitID.Split('|')[0];
-                        var val2 = splitID.Split('|')[1];
+                        var systemID = splitID.Split('|')[0];
+                        var notificationID = splitID.Split('|')[1];
 
-                        instance.SetSystemID(val);
+                        instance.SetSystemID(systemID);
 
                         // Message durations are passed in minutes ("M"); lockout durations carry
                         // no unit argument.
                         if (isMessageOnly)
                         {
-                            instance.ChangeMessageDuration(val2, duration, "M");
+                            instance.ChangeMessageDuration(notificationID, duration, "M");
                         }
                         else
                         {
-                            instance.ChangeLockoutDuration(val2, duration);
+                            instance.ChangeLockoutDuration(notificationID, duration);
                         }
                     }
                 }
@@ -197,8 +197,8 @@ namespace Pegasus.Scheduler
                 {
                     // Only the system of the first entry is checked, and only whether any lock
                     // message is active there, not one of the given identifiers.
-                    var lockoutID = lockoutIDs.Split('|')[0];
-                    instance.SetSystemID(lockoutID);
+                    var systemID = lockoutIDs.Split('|')[0];
+                    instance.SetSystemID(systemID);
 
                     if (instance.IsLockMessageActive() > 0)
                     {
@@ -226,12 +226,12 @@ namespace Pegasus.Scheduler
 
                 if (instance.Setup(operaSystemFolder, user, "0", string.Empty))
                 {
-                    var messageID = messageIDs.Split('|')[0];
+                    var systemID = messageIDs.Split('|')[0];
                     // Only the first entry's identifier is looked for; a single '#'-delimited
                     // match in the active message list means the message is still showing.
                     var messageGUID = messageIDs.Split(',')[0].Split('|')[1];
 
-                    instance.SetSystemID(messageID);
+                    instance.SetSystemID(systemID);
 
                     string all = instance.GetNonShutdownMessage(1);
                     // Prefixing "#" lets the first item match, since each identifier must be

@@ -58,7 +58,7 @@ namespace Pegasus.Scheduler
                 {
                     // This is logged before the installer runs, so the entry appears even if
                     // installation fails.
-                    WriteToEventLog(string.Format("Registering service"));
+                    WriteToEventLog("Registering service");
                     Console.Out.WriteLine("Registering service");
                     // The whole argument array goes to the installer, which reads it as installer
                     // command-line options.
@@ -67,7 +67,7 @@ namespace Pegasus.Scheduler
 
                 if (doingUnregister == true)
                 {
-                    WriteToEventLog(string.Format("Unregistering service"));
+                    WriteToEventLog("Unregistering service");
                     Console.Out.WriteLine("Unregistering service");
                     Install(true, args);
                 }

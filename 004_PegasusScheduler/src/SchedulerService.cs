@@ -80,13 +80,13 @@ namespace Pegasus.Scheduler
                 {
                     // When Configured() returns false, nothing is logged and the service keeps
                     // running with InitPassed still true.
-                    Program.WriteToEventLog(string.Format("Service Started"));
+                    Program.WriteToEventLog("Service Started");
                 }
             }
             else
             {
                 InitPassed = false;
-                Program.WriteToEventLogError(string.Format("Service Stopped\n\nUnable to initialize"));
+                Program.WriteToEventLogError("Service Stopped\n\nUnable to initialize");
                 // Stop is requested from inside OnStart, after the failure has been logged as an
                 // error.
                 this.Stop();
@@ -129,7 +129,7 @@ namespace Pegasus.Scheduler
             ConfigurationManager.Shutdown();
             // AutoLog is off, so this line and the messages in Startup are the only start and stop
             // entries written to the event log.
-            Program.WriteToEventLog(string.Format("Service Stopped"));
+            Program.WriteToEventLog("Service Stopped");
         }
 
         /// <summary>

@@ -39,8 +39,6 @@ namespace Pegasus.Scheduler
         /// <returns></returns>
         public static string SaveSetting(string group, string name, string value)
         {
-            var result = string.Empty;
-
             using (Context context = EF.ContextWrapper.NewContext())
             {
                 Setting setting = context.Settings.FirstOrDefault(x => x.Group == group && x.Item == name);
@@ -59,7 +57,7 @@ namespace Pegasus.Scheduler
                 context.SaveChanges();
 
             }
-            return result;
+            return string.Empty;
         }
 
 

@@ -437,7 +437,7 @@ namespace Pegasus.Scheduler
             {
                 // Empty lines and the final null are skipped, so blank output lines are lost. The
                 // other lines are joined with \n.
-                outputString = outputString + ((outputString != string.Empty) ? "\n" : string.Empty) + outLine.Data.ToString();
+                outputString = outputString + ((outputString != string.Empty) ? "\n" : string.Empty) + outLine.Data;
             }
         }
 
@@ -454,7 +454,7 @@ namespace Pegasus.Scheduler
             {
                 // This runs on a thread-pool thread as lines arrive and joins them the same way as
                 // the output buffer.
-                errorString = errorString + ((errorString != string.Empty) ? "\n" : string.Empty) + outLine.Data.ToString();
+                errorString = errorString + ((errorString != string.Empty) ? "\n" : string.Empty) + outLine.Data;
             }
         }
     }

@@ -126,10 +126,10 @@ namespace Pegasus.Scheduler.Messaging
                 }
                 else
                 {
-                    bool ran_out_of_time = false;
+                    bool ranOutOfTime = false;
                     foreach (var item in items)
                     {
-                        if (!ran_out_of_time)
+                        if (!ranOutOfTime)
                         {
                             if (item.MessageBatch.MessageBatchId != lastBatch)
                             {
@@ -144,7 +144,7 @@ namespace Pegasus.Scheduler.Messaging
                             string result = SendOneItem(item, context, commonAttachments);
                             if (result == "F" || ConfigurationManager.ServiceStopping)
                             {
-                                ran_out_of_time = true;
+                                ranOutOfTime = true;
                             }
                             if (result == "F")
                             {
@@ -160,9 +160,9 @@ namespace Pegasus.Scheduler.Messaging
 
                 if (batchTouched.Count > 0)
                 {
-                    foreach (var bId in batchTouched)
+                    foreach (var batchId in batchTouched)
                     {
-                        MessagesManager.RecalcMessageBatch(bId);
+                        MessagesManager.RecalcMessageBatch(batchId);
                     }
                 }
             }
@@ -261,13 +261,13 @@ namespace Pegasus.Scheduler.Messaging
         internal static string DeCrypt(string key, string text)
         {
             int[] sbox = new int[256];
-            int[] key_ = new int[256];
-            int text_length = key.Length;
+            int[] keyCodes = new int[256];
+            int keyLength = key.Length;
 
             // Initialize sbox and key
             for (int i = 0; i < 256; i++)
             {
-                key_[i] = (int)key[(int)(i % text_length)];
+                keyCodes[i] = key[i % keyLength];
                 sbox[i] = i;
             }
 
@@ -275,7 +275,7 @@ namespace Pegasus.Scheduler.Messaging
             int j = 0;
             for (int i = 0; i < 256; i++)
             {
-                j = (j + sbox[i] + key_[i]) % 256;
+                j = (j + sbox[i] + keyCodes[i]) % 256;
                 int temporary = sbox[i];
                 sbox[i] = sbox[j];
                 sbox[j] = temporary;

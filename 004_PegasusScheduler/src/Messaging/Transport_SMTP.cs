@@ -70,9 +70,9 @@ namespace Pegasus.Scheduler.Messaging
                     string imagesrc = image.getAttribute("src"); 
                     if (imagesrc.StartsWith("cid:"))
                     {
-                        Attachment imag = new Attachment(Path.Combine(imagesPath, "Cid-"+imagesrc.Substring(4)+".jpg"));
-                        imag.ContentId = imagesrc.Substring(4);
-                        message.Attachments.Add(imag);
+                        Attachment imageAttach = new Attachment(Path.Combine(imagesPath, "Cid-"+imagesrc.Substring(4)+".jpg"));
+                        imageAttach.ContentId = imagesrc.Substring(4);
+                        message.Attachments.Add(imageAttach);
                     }
                 }
                 switch (priority)
