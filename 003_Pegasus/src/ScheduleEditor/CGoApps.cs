@@ -89,16 +89,16 @@ namespace Pegasus.ScheduleEditor
 
 
                 // Get number of systems
-                int num = (int)goAppUsr.NumberOfSystems();
+                int systemCount = (int)goAppUsr.NumberOfSystems();
 
-                string[] names = new string[num];
+                string[] names = new string[systemCount];
 
                 // Find out what they do
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < systemCount; i++)
                 {
-                    object j = i;
+                    object systemNumber = i;
 
-                    names[i] = goAppUsr.GetSystemName(ref j).ToString();
+                    names[i] = goAppUsr.GetSystemName(ref systemNumber).ToString();
                 }
 
                 sysCache = names;
@@ -132,8 +132,8 @@ namespace Pegasus.ScheduleEditor
                 // when its name is non-empty.
                 for (int i = 0; i < 36; i++)
                 {
-                    systemarg = tempCompCodes.Substring(i, 1);
-                    tempName = (string)goAppUsr.strCompanyName(ref systemarg);
+                    object companyCode = tempCompCodes.Substring(i, 1);
+                    tempName = (string)goAppUsr.strCompanyName(ref companyCode);
                     tempCompNames[i] = tempName;
                     if (tempName != String.Empty) tempAvail = tempAvail + tempCompCodes.Substring(i, 1);
                 }
