@@ -86,6 +86,10 @@ namespace Pegasus.Scheduler
                 {
                     task.TaskParams.Add(new TaskParam { Name = (string)param.Attribute("name"), Value = param.Value });
                 }
+                if (context.GetValidationErrors().Any())
+                {
+                    return false;
+                }
                 context.SaveChanges();
                 return true;
             }

@@ -63,8 +63,13 @@ namespace Pegasus.Tests
             Assert.Equal("True", service.Send(p => p.DeleteTask(id)));
             Assert.Equal("False", service.Send(p => p.DeleteTask(id)));
             Assert.Empty(XElement.Parse((string)service.Send(p => p.GetTaskList("Name=Echo"))).Elements());
+            var unnamed = "<Tasks><Task id=\"?\" name=\"\"><Type>RunProgram</Type><Schedule mode=\"chainable\" /><Params /></Task></Tasks>";
+            Assert.Equal("False", service.Send(p => p.SaveTask(unnamed)));
             using (var context = new Context())
+            {
                 Assert.False(context.TaskEvents.Any(e => e.Task.TaskId == id));
+                Assert.False(context.Tasks.Any(t => t.Name == ""));
+            }
         }
 
         [Fact]
