@@ -33,12 +33,7 @@ namespace Pegasus.Scheduler.Security
 			{
 				if (encrypt)
 				{
-					using (RijndaelManaged symmetricKey = new RijndaelManaged
-					{
-						Padding = PaddingMode.Zeros,
-						Key = keyDerivation.GetBytes(32),
-						IV = ivDerivation.GetBytes(16)
-					})
+					using (RijndaelManaged symmetricKey = NewSymmetricKey(keyDerivation, ivDerivation))
 					{
 						using (MemoryStream memoryStream = new MemoryStream())
 						{
@@ -53,12 +48,7 @@ namespace Pegasus.Scheduler.Security
 						}
 					}
 				}
-				using (RijndaelManaged symmetricKey = new RijndaelManaged
-				{
-					Padding = PaddingMode.Zeros,
-					Key = keyDerivation.GetBytes(32),
-					IV = ivDerivation.GetBytes(16)
-				})
+				using (RijndaelManaged symmetricKey = NewSymmetricKey(keyDerivation, ivDerivation))
 				{
 					using (MemoryStream memoryStream = new MemoryStream())
 					{
@@ -106,12 +96,7 @@ namespace Pegasus.Scheduler.Security
 			{
 				if (encrypt)
 				{
-					using (RijndaelManaged symmetricKey = new RijndaelManaged
-					{
-						Padding = PaddingMode.Zeros,
-						Key = keyDerivation.GetBytes(32),
-						IV = ivDerivation.GetBytes(16)
-					})
+					using (RijndaelManaged symmetricKey = NewSymmetricKey(keyDerivation, ivDerivation))
 					{
 						using (MemoryStream memoryStream = new MemoryStream())
 						{
@@ -136,12 +121,7 @@ namespace Pegasus.Scheduler.Security
 						}
 					}
 				}
-				using (RijndaelManaged symmetricKey = new RijndaelManaged
-				{
-					Padding = PaddingMode.Zeros,
-					Key = keyDerivation.GetBytes(32),
-					IV = ivDerivation.GetBytes(16)
-				})
+				using (RijndaelManaged symmetricKey = NewSymmetricKey(keyDerivation, ivDerivation))
 				{
 					using (MemoryStream memoryStream = new MemoryStream())
 					{
@@ -170,6 +150,16 @@ namespace Pegasus.Scheduler.Security
 			{
 				return null;
 			}
+		}
+
+		private static RijndaelManaged NewSymmetricKey(Rfc2898DeriveBytes keyDerivation, Rfc2898DeriveBytes ivDerivation)
+		{
+			return new RijndaelManaged
+			{
+				Padding = PaddingMode.Zeros,
+				Key = keyDerivation.GetBytes(32),
+				IV = ivDerivation.GetBytes(16)
+			};
 		}
 
 		private static byte[] ToCompressedByteArray(this string source)
